@@ -9,6 +9,7 @@ namespace PdfSharp
   {
     private static void Main(string[] args)
     {
+      Fonts.GlobalFontSettings.FontResolver = Fonts.OpenType.FontDataStock.Global;
       PdfDocument document = new PdfDocument();
       PdfPage page = document.AddPage(new PdfPage());
       XGraphics gfx = XGraphics.FromPdfPage(page);
@@ -16,10 +17,10 @@ namespace PdfSharp
       // Unicode encoding with Always embedding lets the CJK glyphs render where the fonts are not
       // installed.
       XPdfFontOptions options = new XPdfFontOptions(PdfFontEncoding.Unicode, PdfFontEmbedding.Always);
-      XFont font = new XFont("Arial", 12, XFontStyle.Regular, options);
-      XFont unicodeFont = new XFont("Arial Unicode MS", 12, XFontStyle.Regular, options);
+      XFont font = new XFont("Arial", 12, XFontStyleEx.Regular, options);
+      XFont unicodeFont = new XFont("Arial Unicode MS", 12, XFontStyleEx.Regular, options);
 
-      XTextFormatter formatter = new XTextFormatter(gfx);
+      XTextFormatterEx formatter = new XTextFormatterEx(gfx);
       XSolidBrush brush = new XSolidBrush(XColor.FromArgb(1, 1, 1));
       XRect rect = new XRect(10, 10, 500, 500);
 

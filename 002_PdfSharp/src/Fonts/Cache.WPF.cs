@@ -15,7 +15,7 @@ namespace PdfSharp.Fonts
         {
             // Font descriptions and font data are cleared together, so neither store keeps entries
             // whose counterpart has already been dropped.
-            FontDescriptorStock.Clear();
+            FontDescriptorStock.Global.Clear();
             // Later font use must load the font file data again.
             OpenType.FontDataStock.Clear();
         }
