@@ -33,11 +33,31 @@ namespace PdfSharp.Drawing.Layout
             double lineHeight = Math.Max(font.GetHeight(), unicodeFont.GetHeight()) + lineSpacing;
             double y = layoutRectangle.Top;
             var run = new StringBuilder();
+            XFont runFont = null;
+            double runX = 0;
+
+            // Draws the run and empties it; false when clipping stops the drawing at this line.
+            bool DrawRun()
+            {
+                if (clip && y + lineHeight > layoutRectangle.Bottom)
+                {
+                    return false;
+                }
+
+                if (run.Length > 0)
+                {
+                    gfx.DrawString(run.ToString(), runFont, brush, runX, y + ascent);
+                    run.Clear();
+                }
+
+                return true;
+            }
+
             foreach (var line in text.Split(new[] { "\r\n", "\n" }, StringSplitOptions.None))
             {
                 double x = layoutRectangle.Left;
-                double runX = x;
-                XFont runFont = null;
+                runX = x;
+                runFont = null;
                 foreach (var c in line)
                 {
                     var charFont = c <= '\u00FF' ? font : unicodeFont;
@@ -46,7 +66,7 @@ namespace PdfSharp.Drawing.Layout
                     bool newLine = wrap && x > layoutRectangle.Left && x + width > layoutRectangle.Right;
                     if (newLine || charFont != runFont)
                     {
-                        if (!DrawRun(run, runFont, brush, runX, y, ascent, lineHeight, layoutRectangle, clip))
+                        if (!DrawRun())
                         {
                             return;
                         }
@@ -65,7 +85,7 @@ namespace PdfSharp.Drawing.Layout
                     x += width;
                 }
 
-                if (!DrawRun(run, runFont, brush, runX, y, ascent, lineHeight, layoutRectangle, clip))
+                if (!DrawRun())
                 {
                     return;
                 }
@@ -73,23 +93,6 @@ namespace PdfSharp.Drawing.Layout
                 // An empty line still takes its height.
                 y += lineHeight;
             }
-        }
-
-        // Draws the run and empties it; false when clipping stops the drawing at this line.
-        bool DrawRun(StringBuilder run, XFont runFont, XBrush brush, double x, double y, double ascent, double lineHeight, XRect layoutRectangle, bool clip)
-        {
-            if (clip && y + lineHeight > layoutRectangle.Bottom)
-            {
-                return false;
-            }
-
-            if (run.Length > 0)
-            {
-                gfx.DrawString(run.ToString(), runFont, brush, x, y + ascent);
-                run.Clear();
-            }
-
-            return true;
         }
 
         static double Ascent(XFont font)
