@@ -77,6 +77,8 @@ namespace Tests
             }
 
             var pdf = Prepare(path, 1);
+            // The package is closed again, so Main can delete a temp copy of it.
+            File.Open(path, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
             Assert.Equal(2, pdf.PageCount);
             Assert.Equal(new[] { 612.0, 792.0 }, new[] { pdf.Pages[0].Width.Point, pdf.Pages[0].Height.Point });
             Assert.Equal(new[] { 360.0, 480.0 }, new[] { pdf.Pages[1].Width.Point, pdf.Pages[1].Height.Point });

@@ -209,14 +209,19 @@ namespace nxpsrender
 
         static void ConvertXpsToPdf (string path, PdfDocument pdfDocument)
         {
-            var xpsDocument = PdfSharp.Xps.XpsModel.XpsDocument.Open(path);
-            var converter = new XpsConverter(pdfDocument, xpsDocument);
-            for (var i = 0; i < xpsDocument.DocumentCount; ++i)
+            // The package is closed before the caller deletes the input.
+            using (var xpsDocument = PdfSharp.Xps.XpsModel.XpsDocument.Open(path))
             {
-                var fixedDocument = xpsDocument.GetDocument(i);
-                for (var j = 0; j < fixedDocument.PageCount; ++j)
+                var converter = new XpsConverter(pdfDocument, xpsDocument);
+                // RenderPage takes the page's index in the whole package, not in its document.
+                var pageIndex = 0;
+                for (var i = 0; i < xpsDocument.DocumentCount; ++i)
                 {
-                    converter.RenderPage(pdfDocument.AddPage(), j);
+                    var fixedDocument = xpsDocument.GetDocument(i);
+                    for (var j = 0; j < fixedDocument.PageCount; ++j)
+                    {
+                        converter.RenderPage(pdfDocument.AddPage(), pageIndex++);
+                    }
                 }
             }
 

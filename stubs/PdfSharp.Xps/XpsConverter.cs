@@ -3,6 +3,7 @@
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Xps.XpsModel;
+using System.Linq;
 
 namespace PdfSharp.Xps
 {
@@ -17,8 +18,8 @@ namespace PdfSharp.Xps
 
         public void RenderPage(PdfPage page, int xpsPageIndex)
         {
-            // The index counts the pages of the first fixed document.
-            var fixedPage = xpsDocument.GetDocument(0).Pages[xpsPageIndex];
+            // The index counts the pages of the whole package, one fixed document after another.
+            var fixedPage = Enumerable.Range(0, xpsDocument.DocumentCount).SelectMany(i => xpsDocument.GetDocument(i).Pages).ElementAt(xpsPageIndex);
             // FixedPage sizes are in 1/96 inch, PDF points are 1/72 inch.
             page.Width = XUnit.FromPoint((double)fixedPage.Attribute("Width") * 72 / 96);
             page.Height = XUnit.FromPoint((double)fixedPage.Attribute("Height") * 72 / 96);

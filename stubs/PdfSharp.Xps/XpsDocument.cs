@@ -1,5 +1,6 @@
 // Stand-in for PdfSharp.Xps's XPS model, which no registry serves: it reads only which fixed
-// documents and pages the package holds, and each page's FixedPage element, not its content.
+// documents and pages the package holds, and each page's FixedPage element, not its content. The
+// package file stays open, as an opened package does, until the document is disposed.
 using ICSharpCode.SharpZipLib.Zip;
 using System;
 using System.Collections.Generic;
@@ -8,9 +9,10 @@ using System.Xml.Linq;
 
 namespace PdfSharp.Xps.XpsModel
 {
-    public class XpsDocument
+    public class XpsDocument : IDisposable
     {
         readonly List<FixedDocument> documents = new List<FixedDocument>();
+        ZipFile zip;
 
         public int DocumentCount
         {
@@ -25,22 +27,25 @@ namespace PdfSharp.Xps.XpsModel
         public static XpsDocument Open(string path)
         {
             var document = new XpsDocument();
-            using (var zip = new ZipFile(path))
+            var zip = document.zip = new ZipFile(path);
+            // The package relationship whose type ends in fixedrepresentation names the
+            // FixedDocumentSequence; matching local names serves XPS and OpenXPS alike.
+            var sequence = Elements(zip, "/_rels/.rels", "Relationship")
+                .Where(e => ((string)e.Attribute("Type")).EndsWith("fixedrepresentation"))
+                .Select(e => Resolve("/", (string)e.Attribute("Target")))
+                .First();
+            foreach (var fixedDocument in Sources(zip, sequence, "DocumentReference"))
             {
-                // The package relationship whose type ends in fixedrepresentation names the
-                // FixedDocumentSequence; matching local names serves XPS and OpenXPS alike.
-                var sequence = Elements(zip, "/_rels/.rels", "Relationship")
-                    .Where(e => ((string)e.Attribute("Type")).EndsWith("fixedrepresentation"))
-                    .Select(e => Resolve("/", (string)e.Attribute("Target")))
-                    .First();
-                foreach (var fixedDocument in Sources(zip, sequence, "DocumentReference"))
-                {
-                    var pages = Sources(zip, fixedDocument, "PageContent").Select(page => Load(zip, page));
-                    document.documents.Add(new FixedDocument(pages.ToList()));
-                }
+                var pages = Sources(zip, fixedDocument, "PageContent").Select(page => Load(zip, page));
+                document.documents.Add(new FixedDocument(pages.ToList()));
             }
 
             return document;
+        }
+
+        public void Dispose()
+        {
+            zip.Close();
         }
 
         static XElement Load(ZipFile zip, string part)
