@@ -3,23 +3,25 @@
 using PdfSharp.Drawing;
 using PdfSharp.Pdf;
 using PdfSharp.Xps.XpsModel;
+using System.Collections.Generic;
 using System.Linq;
+using System.Xml.Linq;
 
 namespace PdfSharp.Xps
 {
     public class XpsConverter
     {
-        readonly XpsDocument xpsDocument;
+        // The pages of the whole package, one fixed document after another, as RenderPage counts them.
+        readonly List<XElement> fixedPages;
 
         public XpsConverter(PdfDocument pdfDocument, XpsDocument xpsDocument)
         {
-            this.xpsDocument = xpsDocument;
+            fixedPages = Enumerable.Range(0, xpsDocument.DocumentCount).SelectMany(i => xpsDocument.GetDocument(i).Pages).ToList();
         }
 
         public void RenderPage(PdfPage page, int xpsPageIndex)
         {
-            // The index counts the pages of the whole package, one fixed document after another.
-            var fixedPage = Enumerable.Range(0, xpsDocument.DocumentCount).SelectMany(i => xpsDocument.GetDocument(i).Pages).ElementAt(xpsPageIndex);
+            var fixedPage = fixedPages[xpsPageIndex];
             // FixedPage sizes are in 1/96 inch, PDF points are 1/72 inch.
             page.Width = XUnit.FromPoint((double)fixedPage.Attribute("Width") * 72 / 96);
             page.Height = XUnit.FromPoint((double)fixedPage.Attribute("Height") * 72 / 96);
