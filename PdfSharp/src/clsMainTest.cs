@@ -36,9 +36,5 @@ namespace PdfSharp
       // Saving fails if C:\log does not exist.
       document.Save("C:\\log\\test.pdf");
     }
-
-    public clsMainTest()
-    {
-    }
   }
 }

@@ -36,7 +36,7 @@ namespace nxpsrender
         [STAThread]
         static int Main (string [] args)
         {
-            var path = default(string);
+            string path = null;
             bool deleteInputFile = false;
             int result = 0;
 
@@ -65,9 +65,7 @@ namespace nxpsrender
                 {
                     using (var stdinStream = Console.OpenStandardInput())
                     {
-                        // GetTempFileName already returns a full path and creates an empty file,
-                        // so Combine yields that path and FileMode.Create overwrites it.
-                        path = Path.Combine(Path.GetTempPath(), Path.GetTempFileName());
+                        path = Path.GetTempFileName();
                         deleteInputFile = true;
 
                         Console.Error.WriteLine("copying intermediate to " + path);
@@ -171,10 +169,6 @@ namespace nxpsrender
             catch (FileFormatException)
             {
                 return false;
-            }
-            catch
-            {
-                throw;
             }
         }
 
